@@ -77,14 +77,11 @@ namespace HutongGames.PlayMaker.Actions
 
 		public override void OnUpdate()
 		{
-			// This calls _function once; there is no OnEnter, and run_func is cleared after it, so
-			// further steps need more calls.
+			// There is no OnEnter: while logged in, _function takes one step each update until the
+			// request is sent and the action finishes.
 			if ((Facebook.Unity.FB.IsLoggedIn) && (isLogin) && (run_func)) {
 				_function ();
-				run_func = false;
-				isLogin = false;
-			}
-			if (run_func) {
+			} else if (run_func) {
 				//Auto Login Facebook
 				if (fbAutoLogin.Value) {
 				if (autoLogFace) {
@@ -98,7 +95,6 @@ namespace HutongGames.PlayMaker.Actions
 
 					if (Facebook.Unity.FB.IsLoggedIn) {
 						_function ();
-						run_func = false;
 					}
 				}
 			}

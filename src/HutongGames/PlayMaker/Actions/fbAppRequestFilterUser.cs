@@ -88,13 +88,11 @@ namespace HutongGames.PlayMaker.Actions
 
 		public override void OnUpdate()
 		{
-			// Runs _function once after login; run_func is then cleared.
+			// There is no OnEnter: while logged in, _function takes one step each update until the
+			// request is sent and the action finishes.
 			if ((Facebook.Unity.FB.IsLoggedIn) && (isLogin) && (run_func)) {
 				_function ();
-				run_func = false;
-				isLogin = false;
-			}
-			if (run_func) {
+			} else if (run_func) {
 				//Auto Login Facebook
 				if (fbAutoLogin.Value) {
 				if (autoLogFace) {
@@ -108,7 +106,6 @@ namespace HutongGames.PlayMaker.Actions
 
 					if (Facebook.Unity.FB.IsLoggedIn) {
 						_function ();
-						run_func = false;
 					}
 				}
 			}
