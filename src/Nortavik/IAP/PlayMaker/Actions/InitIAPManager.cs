@@ -35,7 +35,6 @@ namespace Nortavik.IAP.PlayMaker.Actions
 				advancedSetting.TizenGroupId = TizenGroupId.Value;
 				// Handlers are hooked up before Create so the initialized callback is not missed.
 				_addEvents();
-				IAPManager.OnIAPInitialized += handleOnIAPInitialized;
 				IAPManager.Create(productSettings, advancedSetting);
 			}
 		}
