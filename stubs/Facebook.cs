@@ -93,13 +93,14 @@ namespace Facebook.Unity
 		public static void LogInWithReadPermissions (IEnumerable<string> permissions, FacebookDelegate<ILoginResult> callback)
 		{
 			Debug.Log ("[FB] LogInWithReadPermissions " + string.Join (",", permissions));
-			JsonElement token = Account ("accessToken");
-			if (token.ValueKind != JsonValueKind.String || token.GetString () == "") {
+			JsonElement account = Account ("accessToken");
+			string token = account.ValueKind == JsonValueKind.String ? account.GetString () : "";
+			if (token == "") {
 				callback (new Result { Error = "The account has no access token." });
 				return;
 			}
-			AccessToken.CurrentAccessToken = new AccessToken { TokenString = token.GetString () };
-			callback (Result.Of (new Dictionary<string, object> { { "access_token", token.GetString () }, { "permissions", permissions } }));
+			AccessToken.CurrentAccessToken = new AccessToken { TokenString = token };
+			callback (Result.Of (new Dictionary<string, object> { { "access_token", token }, { "permissions", permissions } }));
 		}
 
 		public static void LogOut ()
