@@ -98,6 +98,19 @@ public class FacebookTests
 		Assert.Contains ("https://example.com/invite.png", action.fbRawResult);
 	}
 
+	[Fact]
+	public void AppInvite_AutoLoginOn_SendsAgainOnEachEntry ()
+	{
+		FB.LogOut ();
+		Fsm fsm = Host.NewFsm ();
+		var action = new fbAppInvite ();
+		action.Reset ();
+		action.fbAutoLogin = new FsmBool { Value = true };
+
+		Assert.Equal ("successEvent", Host.Run (fsm, null, action));
+		Assert.Equal ("successEvent", Host.Enter (fsm, "Run", null));
+	}
+
 	[Theory]
 	[InlineData (new[] { 0, 2 }, "successEvent", "tag-101,tag-103")]
 	[InlineData (new int[0], "cancelEvent", "")]

@@ -34,7 +34,13 @@ static class Host
 				}
 			}
 		}
-		fsm.Start ("Run");
+		return Enter (fsm, "Run", picks);
+	}
+
+	/// <summary>Enters the state, then steps frames as Run does. Returns the state the machine rests in.</summary>
+	public static string Enter (Fsm fsm, string state, int[] picks)
+	{
+		fsm.Start (state);
 		for (int frame = 0; frame < 100 && fsm.IsRunning; frame++) {
 			Time.time += 0.1f;
 			fsm.Update ();

@@ -61,8 +61,8 @@ namespace HutongGames.PlayMaker.Actions
 
 		public override void OnUpdate()
 		{
-			// Clearing both flags makes the invite go out only once per entry.
-			if ((Facebook.Unity.FB.IsLoggedIn) && (isLogin) && (run_func)) {
+			// Only with auto login on; clearing both flags makes the invite go out only once per entry.
+			if ((fbAutoLogin.Value) && (Facebook.Unity.FB.IsLoggedIn) && (isLogin) && (run_func)) {
 				_function ();
 				run_func = false;
 				isLogin = false;
@@ -93,6 +93,8 @@ namespace HutongGames.PlayMaker.Actions
 		/// </summary>
 		public override void OnEnter()
 		{
+			run_func = true;
+			isLogin = true;
 			if (!fbAutoLogin.Value) {
 				_function ();
 			}

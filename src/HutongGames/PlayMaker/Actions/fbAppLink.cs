@@ -51,8 +51,8 @@ namespace HutongGames.PlayMaker.Actions
 
 		public override void OnUpdate()
 		{
-			// Clearing both flags makes the fetch run once.
-			if ((Facebook.Unity.FB.IsLoggedIn) && (isLogin) && (run_func)) {
+			// Only with auto login on; clearing both flags makes the fetch run once per entry.
+			if ((fbAutoLogin.Value) && (Facebook.Unity.FB.IsLoggedIn) && (isLogin) && (run_func)) {
 				_function ();
 				run_func = false;
 				isLogin = false;
@@ -80,6 +80,8 @@ namespace HutongGames.PlayMaker.Actions
 
 		public override void OnEnter()
 		{
+			run_func = true;
+			isLogin = true;
 			// With auto login off it fetches at once; otherwise OnUpdate fetches after login.
 			if (!fbAutoLogin.Value) {
 				_function ();
