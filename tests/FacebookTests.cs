@@ -128,6 +128,10 @@ public class FacebookTests
 		Assert.Equal (end, Host.Run (fsm, picks, action));
 		Assert.Equal (to, string.Join (",", fsm.GetFsmArray ("to").stringValues));
 		Assert.Equal (to == "", string.IsNullOrEmpty (fsm.GetFsmString ("request").Value));
+
+		// Entered again, the picker opens anew and the request goes to the new picks.
+		Assert.Equal ("successEvent", Host.Enter (fsm, "Run", new[] { 1 }));
+		Assert.Equal ("tag-102", string.Join (",", fsm.GetFsmArray ("to").stringValues));
 	}
 
 	[Theory]

@@ -75,10 +75,18 @@ namespace HutongGames.PlayMaker.Actions
 			run_func = true;
 		}
 
+		public override void OnEnter()
+		{
+			// Each entry restarts the steps with a new loader.
+			loadFriend = true;
+			loadFinish = false;
+			isSend = false;
+		}
+
 		public override void OnUpdate()
 		{
-			// There is no OnEnter: while logged in, _function takes one step each update until the
-			// request is sent and the action finishes.
+			// While logged in, _function takes one step each update until the request is sent and
+			// the action finishes.
 			if ((Facebook.Unity.FB.IsLoggedIn) && (isLogin) && (run_func)) {
 				_function ();
 			} else if (run_func) {
