@@ -48,12 +48,11 @@ namespace HutongGames.PlayMaker.Actions
 
 		public override void OnUpdate()
 		{
-			// This branch resets run_func and isLogin to true, so while logged in it runs again on
-			// every update instead of only once.
+			// Clearing both flags makes the token be read only once per entry.
 			if ((Facebook.Unity.FB.IsLoggedIn) && (isLogin) && (run_func)) {
 				_function ();	
-				run_func = true;
-				isLogin = true;
+				run_func = false;
+				isLogin = false;
 			}
 
 			if (run_func) {
@@ -70,7 +69,7 @@ namespace HutongGames.PlayMaker.Actions
 			
 				if (Facebook.Unity.FB.IsLoggedIn) {
 					_function ();
-					run_func = true;
+					run_func = false;
 				}
 			}
 		}
@@ -78,6 +77,8 @@ namespace HutongGames.PlayMaker.Actions
 
 		public override void OnEnter()
 		{
+			run_func = true;
+			isLogin = true;
 			// With auto login off the token is read at once; with it on, OnUpdate does the work
 			// after login.
 			if (!fbAutoLogin.Value) {
