@@ -207,7 +207,7 @@ namespace HutongGames.PlayMaker.Actions
 
 			// Splits on commas and trims the commas from each piece, then saves them into the
 			// array variable.
-			fbResultRequestTo.stringValues = stringToSplit.Split (",".ToCharArray ());
+			fbResultRequestTo.stringValues = stringToSplit.Split (delimiterChars);
 
 			for (int i = 0; i < fbResultRequestTo.stringValues.Length; i++) {
 				string word = fbResultRequestTo.stringValues [i];

@@ -225,7 +225,7 @@ namespace HutongGames.PlayMaker.Actions
 
 			// Each piece is trimmed of commas before being stored, and the changes are saved
 			// afterwards.
-			fbResultRequestTo.stringValues = stringToSplit.Split (",".ToCharArray ());
+			fbResultRequestTo.stringValues = stringToSplit.Split (delimiterChars);
 
 			for (int i = 0; i < fbResultRequestTo.stringValues.Length; i++) {
 				string word = fbResultRequestTo.stringValues [i];
